@@ -1,4 +1,3 @@
-using E7770CalFileLibrary.FileClasses;
 using E7770CalFileLibrary.Interface;
 using E7770CalFileLibrary.ErrorQueue;
 using System.IO;
