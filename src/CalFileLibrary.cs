@@ -278,8 +278,7 @@ namespace E7770CalFileLibrary
             }
         }
         /// <summary>
-        /// Only CIUException is turned into the sentinel. A FormatException from an unparsable date
-        /// still reaches the caller.
+        /// A missing (CIUException) or unparsable (FormatException) timestamp gives the sentinel.
         /// </summary>
         private DateTime GetCalTimestamp(out IInternalMessage errorMessage)
         {
@@ -292,6 +291,10 @@ namespace E7770CalFileLibrary
             catch (CIUException exception)
             {
                 Console.WriteLine("CIUException caught during Cal Timestamp file reading (Flash Timestamp file): " + exception.ToString());
+                return new DateTime(9999, 1, 1);
+            }
+            catch (FormatException)
+            {
                 return new DateTime(9999, 1, 1);
             }
         }

@@ -249,7 +249,7 @@ namespace E7770CalFileLibrary
 
         /// <summary>
         /// Both channel and index are 1-based here; index 400 on channel 9 reads GetValue(file,
-        /// 399, 8).
+        /// 8, 399), that is column 8, row 399.
         /// </summary>
         public double FlatnessFreqIndexGet(int channel, bool isUpconvert, int frequencyIndex, out IInternalMessage errorMessage)
         {
@@ -264,11 +264,11 @@ namespace E7770CalFileLibrary
 
             if (isUpconvert)
             {
-                return GetValue(GetCalFile("CUSTIF_UC_FLATNESS_FREQ_INDEX"), frequencyIndex - 1, channel - 1, out errorMessage);
+                return GetValue(GetCalFile("CUSTIF_UC_FLATNESS_FREQ_INDEX"), channel - 1, frequencyIndex - 1, out errorMessage);
             }
             else
             {
-                return GetValue(GetCalFile("CUSTIF_DC_FLATNESS_FREQ_INDEX"), frequencyIndex - 1, channel - 1, out errorMessage);
+                return GetValue(GetCalFile("CUSTIF_DC_FLATNESS_FREQ_INDEX"), channel - 1, frequencyIndex - 1, out errorMessage);
             }
         }
 

@@ -328,8 +328,8 @@ namespace E7770CalFileLibrary
         {
             errorMessage = null;
 
-            // The accepted range is 1 to 403, not the 400 given in the message. The index is not
-            // shifted down by one, so index 1 reads column 1.
+            // The accepted range is 1 to 403, not the 400 given in the message. The index is
+            // 1-based, so index 1 reads column 0.
             if (!frequencyIndex.InRange(1, 403))
             {
                 throw new ArgumentOutOfRangeException("Invalid frequency index. Valid frequency indeces include values from 1 to 400 only!", new Exception());
@@ -353,10 +353,10 @@ namespace E7770CalFileLibrary
 
             try
             {
-                detectorReading = GetValue(calFile, frequencyIndex, channel - 1, out errorMessage);
-                // The gain is read at frequencyIndex + 400 even for the upconverter file, which
-                // has only 400 columns.
-                gain = GetValue(calFile, frequencyIndex + 400, channel - 1, out errorMessage);
+                detectorReading = GetValue(calFile, frequencyIndex - 1, channel - 1, out errorMessage);
+                // The gain is read at column frequencyIndex - 1 + 400 even for the upconverter
+                // file, which has only 400 columns.
+                gain = GetValue(calFile, frequencyIndex - 1 + 400, channel - 1, out errorMessage);
             }
             catch (CIUException)
             {

@@ -98,7 +98,7 @@ namespace E7770CalFileLibrary.Compensation
             // is -20, and the entry whose response is closest to 20 is chosen.
             var requiredGain = config.UXMInputPower - config.ExpectedInputPower;
 
-            var responses = config.CalFiles.AttenuatorInfo.AttenPathDCResponseGetAttenuationSweep(Channel, IFActualFreqIndex, config.OutputPort, out internalMsg);
+            var responses = config.CalFiles.AttenuatorInfo.AttenPathDCResponseGetAttenuationSweep(Channel, IFActualFreqIndex + 2, config.OutputPort, out internalMsg);
             m_InternalLog.EnqueueMessage(internalMsg);
             // Only the entry at position 90 is dropped, so the sweep must hold at least 91 entries
             // or RemoveRange throws. Every entry after position 90 shifts down by one, so the
