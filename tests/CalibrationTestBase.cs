@@ -60,5 +60,10 @@ namespace E7770CalFileLibrary.Tests
         {
             return Enumerable.Range(0, count).Select(value).ToList();
         }
+
+        protected static List<List<double>> Table(int rows, int columns, Func<int, int, double> value)
+        {
+            return Enumerable.Range(0, rows).Select(row => Values(columns, column => value(row, column))).ToList();
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using E7770CalFileLibrary.Interface;
 using Xunit;
 
@@ -8,6 +9,17 @@ namespace E7770CalFileLibrary.Tests
         private IProvideFrequencyInfo Frequency
         {
             get { return Library.FrequencyInfo; }
+        }
+
+        [Fact] // Job 23
+        public void ChannelDefinitionSetThenLoRfMinAndRfMaxGet()
+        {
+            Frequency.ChannelDefinitionSet(2, true, 15000, 6400, 7200, out msg);
+            Frequency.ChannelDefinitionSet(2, false, 14000, 6300, 7100, out msg);
+
+            Assert.Equal((15000.0, 6400.0, 7200.0), (Frequency.ChannelDefLOGet(2, true, out msg), Frequency.ChannelDefRFMinGet(2, true, out msg), Frequency.ChannelDefRFMaxGet(2, true, out msg)));
+            Assert.Equal((14000.0, 6300.0, 7100.0), (Frequency.ChannelDefLOGet(2, false, out msg), Frequency.ChannelDefRFMinGet(2, false, out msg), Frequency.ChannelDefRFMaxGet(2, false, out msg)));
+            Assert.Equal(0, Frequency.ChannelDefLOGet(1, true, out msg));
         }
 
         [Fact] // Job 24
@@ -22,6 +34,15 @@ namespace E7770CalFileLibrary.Tests
             Assert.Equal(1399, Frequency.FlatnessFreqIndexGet(9, false, 400, out msg));
             Assert.Equal(upPoints, Frequency.FlatnessFreqIndexGetAll(1, true, out msg));
             Assert.Equal(downPoints, Frequency.FlatnessFreqIndexGetAll(9, false, out msg));
+        }
+
+        [Fact]
+        public void ChannelAndFrequencyIndexOutsideTheirRangesThrow()
+        {
+            Assert.Throws<ArgumentOutOfRangeException>(() => Frequency.ChannelDefinitionSet(0, true, 1, 2, 3, out msg));
+            Assert.Throws<ArgumentOutOfRangeException>(() => Frequency.FlatnessFreqIndexGetAll(10, true, out msg));
+            Assert.Throws<ArgumentOutOfRangeException>(() => Frequency.FlatnessFreqIndexGet(1, true, 0, out msg));
+            Assert.Throws<ArgumentOutOfRangeException>(() => Frequency.FlatnessFreqIndexGet(1, true, 401, out msg));
         }
     }
 }
