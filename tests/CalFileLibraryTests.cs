@@ -10,11 +10,6 @@ namespace E7770CalFileLibrary.Tests
 {
     public class CalFileLibraryTests : CalibrationTestBase
     {
-        private static double Timestamp(DateTime date)
-        {
-            return double.Parse(date.ToString("yyyyMMdd"));
-        }
-
         [Fact] // Job 1
         public void InitializeGivesPlainHandlersForProductionAndExHandlersForDebugOnTheDevice()
         {

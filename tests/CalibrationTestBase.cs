@@ -42,7 +42,13 @@ namespace E7770CalFileLibrary.Tests
 
         protected static double Today
         {
-            get { return double.Parse(DateTime.Today.ToString("yyyyMMdd")); }
+            get { return Timestamp(DateTime.Today); }
+        }
+
+        /// <summary>A date as the yyyyMMdd double the calibration tables hold.</summary>
+        protected static double Timestamp(DateTime date)
+        {
+            return double.Parse(date.ToString("yyyyMMdd"));
         }
 
         /// <summary>Every table zero-filled, then the timestamp and the V1 format record of the given date.</summary>
