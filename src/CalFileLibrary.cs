@@ -305,7 +305,8 @@ namespace E7770CalFileLibrary
             {
                 var directories = new DirectoryInfo(pcPath);
                 // FirstOrDefault returns null when no CAL_TIMESTAMP file exists, and .FullName
-                // then throws NullReferenceException. That is the only failure mapped to the
+                // then throws NullReferenceException. That, a file too short for a double
+                // (ArgumentException) and an unparsable date (FormatException) map to the
                 // sentinel here; a missing directory still throws.
                 byte[] timestampFileRead = File.ReadAllBytes(directories.GetFiles().FirstOrDefault(x => x.Name == "CAL_TIMESTAMP").FullName);
                 // The file is expected to hold at least 8 bytes, one little-endian double in the
@@ -316,6 +317,14 @@ namespace E7770CalFileLibrary
             catch (NullReferenceException exception)
             {
                 Console.WriteLine("CIUException caught during Cal Timestamp file reading (PC Timestamp File): " + exception.ToString());
+                return new DateTime(9999, 1, 1);
+            }
+            catch (ArgumentException)
+            {
+                return new DateTime(9999, 1, 1);
+            }
+            catch (FormatException)
+            {
                 return new DateTime(9999, 1, 1);
             }
         }

@@ -259,17 +259,21 @@ namespace E7770CalFileLibrary
         /// <param name="data">The calibration data to write. Should be the same length as in file</param>
         protected void SetFullCalFile(CalFile calFile, List<List<double>> data)
         {
-            // The buffer size comes from the declared dimensions, not from data. Missing values
-            // stay zero. Extra values run past the end, and BlockCopy throws ArgumentException.
+            // The buffer size comes from the declared dimensions, not from data. Values missing
+            // from a row stay zero, and the next row starts at its own offset. Extra values run
+            // on into the following cells, and past the end BlockCopy throws ArgumentException.
             Byte[] writeBuffer = new byte[calFile.ColCount * calFile.RowCount * sizeof(double)];
             int offset = 0;
+            int rowEnd = 0;
             foreach (var row in data)
             {
+                rowEnd += calFile.ColCount * sizeof(double);
                 foreach (double value in row)
                 {
                     Buffer.BlockCopy(BitConverter.GetBytes(value), 0, writeBuffer, offset, sizeof(double));
                     offset += sizeof(double);
                 }
+                offset = Math.Max(offset, rowEnd);
             }
 
             if (!LocalStorageEnabled)

@@ -328,9 +328,9 @@ namespace E7770CalFileLibrary
         {
             errorMessage = null;
 
-            // The accepted range is 1 to 403, not the 400 given in the message. The index is
-            // 1-based, so index 1 reads column 0.
-            if (!frequencyIndex.InRange(1, 403))
+            // The index is 1-based, so index 1 reads column 0 and index 400 the last detector
+            // reading.
+            if (!frequencyIndex.InRange(1, 400))
             {
                 throw new ArgumentOutOfRangeException("Invalid frequency index. Valid frequency indeces include values from 1 to 400 only!", new Exception());
             }

@@ -81,6 +81,7 @@ namespace E7770CalFileLibrary.Tests
         {
             Assert.Throws<ArgumentOutOfRangeException>(() => Power.LoPowerSet(10, 1, out msg));
             Assert.Throws<ArgumentOutOfRangeException>(() => Power.CableAlignDetectorReferenceGet(1, false, 0, out _, out _, out msg));
+            Assert.Throws<ArgumentOutOfRangeException>(() => Power.CableAlignDetectorReferenceGet(1, false, 401, out _, out _, out msg));
             Assert.Throws<ArgumentOutOfRangeException>(() => Power.CableAlignDetectorReferenceSet(0, false, Values(400, i => i), Values(400, i => i), out msg));
         }
     }

@@ -70,6 +70,23 @@ namespace E7770CalFileLibrary.Tests
             Assert.Equal(Today, Library.MiscInfo.GetTimestamp(out msg));
         }
 
+        [Fact] // Job 4: a PC timestamp too short for a double, or not a date, is unknown
+        public void LoadCalibrationFromFlashCopiesWhenThePCTimestampIsUnreadable()
+        {
+            WriteZeroCalibration(Today);
+            string pcFolder = CommonData + @"\Keysight\S9100A\" + serial + @"\Calibration\ChannelA";
+            Directory.CreateDirectory(pcFolder);
+
+            foreach (byte[] pcTimestamp in new[] { new byte[4], BitConverter.GetBytes(1.5) })
+            {
+                File.WriteAllBytes(Path.Combine(pcFolder, "CAL_TIMESTAMP"), pcTimestamp);
+                Library.LoadCalibrationFromFlash(Channel.A, serial);
+
+                Assert.Equal(86, Directory.GetFiles(PCChannelFolder(serial)).Length);
+                Directory.Delete(PCChannelFolder(serial), true);
+            }
+        }
+
         [Fact] // Job 4: serials V2, V2.1 and V3 skip flash
         public void LoadCalibrationFromFlashForSpecialSerialsOnlyMovesToThePCLocation()
         {

@@ -33,6 +33,11 @@ namespace E7770CalFileLibrary.Tests
             Assert.Equal(definitions, frequency.FetchCalFile("CUSTIF_UC_CHANNEL_DEFINITION"));
             Assert.Equal(82, Library.FrequencyInfo.ChannelDefRFMaxGet(9, true, out msg));
 
+            // A short row leaves its remaining cells zero and the rows after it in place.
+            frequency.FillCalFile("CUSTIF_UC_CHANNEL_DEFINITION", new[] { Values(1, column => 5) }.Concat(definitions.Skip(1)).ToList());
+            Assert.Equal(new[] { 5.0, 0, 0 }, frequency.FetchCalFile("CUSTIF_UC_CHANNEL_DEFINITION")[0]);
+            Assert.Equal(82, Library.FrequencyInfo.ChannelDefRFMaxGet(9, true, out msg));
+
             byte[] bytes = definitions.SelectMany(row => row).Select(value => -value).SelectMany(BitConverter.GetBytes).ToArray();
             frequency.FillCalFileFromBytes("CUSTIF_DC_CHANNEL_DEFINITION", bytes);
             Assert.Equal(-82, frequency.FetchCalFile("CUSTIF_DC_CHANNEL_DEFINITION")[8][2]);
