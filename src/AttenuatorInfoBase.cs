@@ -667,11 +667,11 @@ namespace E7770CalFileLibrary
                 throw new ArgumentOutOfRangeException("Invalid VATT2UC attenuation step setting. Valid attenuation steps from 0 to 30 only!", new Exception());
             }
 
-            // The accepted range is 0..401. Unlike the DC path, the index is passed through
-            // without a +2 shift.
-            if (!(frequencyFlatnessIndex.InRange(0, 401)))
+            // The accepted range is 0..400, the rows of the 401-row table. Unlike the DC path, the
+            // index is passed through without a +2 shift.
+            if (!(frequencyFlatnessIndex.InRange(0, 400)))
             {
-                throw new ArgumentOutOfRangeException("Invalid frequency index. Valid frequency indeces include values from 1 to 401 only!", new Exception());
+                throw new ArgumentOutOfRangeException("Invalid frequency index. Valid frequency indeces include values from 1 to 400 only!", new Exception());
             }
 
             StringBuilder filename = new StringBuilder("CH");
@@ -937,8 +937,9 @@ namespace E7770CalFileLibrary
             int step = VATT1DCStep + VATT2DCStep + VATT3DCStep;
 
             // The three cells are written one after another. If the second or third write throws,
-            // the earlier ones have already been applied to the first table. The catch then
-            // rewrites all three in the table without the suffix.
+            // the earlier ones have already been applied to the first table. For the "_TXRX"
+            // table, the catch then rewrites all three in the table without the suffix; a base
+            // table has nothing to fall back to, so its exception reaches the caller.
             try
             {
 
@@ -952,7 +953,7 @@ namespace E7770CalFileLibrary
                 // VATT3DC
                 SetValue(GetCalFile(filename.ToString()), 2, step, VATT3DCSetting, out errorMessage);
             }
-            catch (CIUException)
+            catch (CIUException) when ((int)inputConnector == 1)
             {
                 // Five characters are removed, the length of "_TXRX", to fall back to the base
                 // table name. An exception from this retry is not caught and reaches the caller.
@@ -963,7 +964,7 @@ namespace E7770CalFileLibrary
                 SetValue(GetCalFile(filename.ToString()), 2, step, VATT3DCSetting, out errorMessage);
             }
 
-            catch (FileNotFoundException)
+            catch (FileNotFoundException) when ((int)inputConnector == 1)
             {
                 // This is the same fallback as for CIUException: strip "_TXRX" and write all three
                 // settings to the base table.
@@ -1041,7 +1042,7 @@ namespace E7770CalFileLibrary
                 SetValue(GetCalFile(filename.ToString()), 2, column, VATT3DCSetting, out errorMessage);
             }
 
-            catch (CIUException)
+            catch (CIUException) when ((int)inputConnector == 1)
             {
                 // The "_TXRX" suffix is removed so that the retry targets the base table.
                 filename.Remove(filename.Length - 5, 5);
@@ -1050,7 +1051,7 @@ namespace E7770CalFileLibrary
                 SetValue(GetCalFile(filename.ToString()), 2, column, VATT3DCSetting, out errorMessage);
             }
 
-            catch (FileNotFoundException)
+            catch (FileNotFoundException) when ((int)inputConnector == 1)
             {
                 // This is the same strip-and-retry as the CIUException branch.
                 filename.Remove(filename.Length - 5, 5);
@@ -1115,13 +1116,13 @@ namespace E7770CalFileLibrary
             {
                 SetColumn(GetCalFile(filename.ToString()), step, data, out errorMessage, 3);
             }
-            catch(CIUException)
+            catch (CIUException) when ((int)inputConnector == 1)
             {
                 // The retry uses the base table name after the five-character suffix is removed.
                 filename.Remove(filename.Length - 5, 5);
                 SetColumn(GetCalFile(filename.ToString()), step, data, out errorMessage, 3);
             }
-            catch (FileNotFoundException)
+            catch (FileNotFoundException) when ((int)inputConnector == 1)
             {
 
                 // This is the same retry against the base table.
@@ -1175,14 +1176,14 @@ namespace E7770CalFileLibrary
             {
                 SetColumn(GetCalFile(filename.ToString()), column, data, out errorMessage, 3);
             }
-            catch (CIUException)
+            catch (CIUException) when ((int)inputConnector == 1)
             {
                 // This falls back to the base table after removing "_TXRX".
                 filename.Remove(filename.Length - 5, 5);
                 SetColumn(GetCalFile(filename.ToString()), column, data, out errorMessage, 3);
             }
 
-            catch (FileNotFoundException)
+            catch (FileNotFoundException) when ((int)inputConnector == 1)
             {
                 // This is the same fallback for a missing file.
                 filename.Remove(filename.Length - 5, 5);
@@ -1211,9 +1212,10 @@ namespace E7770CalFileLibrary
                 throw new ArgumentOutOfRangeException("Invalid channel number. Valid channels include channels from 1 to 9 only!", new Exception());
             }
 
-            // The allowed range here (0..404) is wider than in the point getters (1..400), because
-            // a raw row number is passed straight through with no +2 shift.
-            if (!(frequencyIndex.InRange(0, 404)))
+            // The allowed range here (0..402, the rows of the 403-row table) is wider than in the
+            // point getters (1..400), because a raw row number is passed straight through with no
+            // +2 shift.
+            if (!(frequencyIndex.InRange(0, 402)))
             {
                 throw new ArgumentOutOfRangeException("Invalid frequency index. Valid frequency indeces include values from 1 to 400 only!", new Exception());
             }
@@ -1269,10 +1271,10 @@ namespace E7770CalFileLibrary
                 throw new ArgumentOutOfRangeException("Invalid channel number. Valid channels include channels from 1 to 9 only!", new Exception());
             }
 
-            // Columns 0..92 are accepted, which covers summed step totals up to 90 plus margin.
-            if (!(columnNumber.InRange(0, 92)))
+            // Columns 0..90 are accepted, the 91 columns of the table: summed step totals up to 90.
+            if (!(columnNumber.InRange(0, 90)))
             {
-                throw new ArgumentOutOfRangeException("Invalid column number. Valid column numbers from 0 to 92 only!", new Exception());
+                throw new ArgumentOutOfRangeException("Invalid column number. Valid column numbers from 0 to 90 only!", new Exception());
             }
 
             StringBuilder filename = new StringBuilder("CH");

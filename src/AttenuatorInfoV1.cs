@@ -181,9 +181,8 @@ namespace E7770CalFileLibrary
                 throw new ArgumentOutOfRangeException("Invalid VATT2UC attenuation step setting. Valid attenuation steps from 0 to 30 only!", new Exception());
             }
 
-            // The check accepts 0 to 401 inclusive, while the tables hold 401 rows, so the rows
-            // actually present are 0 to 400.
-            if (!frequencyFlatnessIndex.InRange(0, 401))
+            // The tables hold 401 rows, so the rows present are 0 to 400.
+            if (!frequencyFlatnessIndex.InRange(0, 400))
             {
                 throw new ArgumentOutOfRangeException("Invalid frequency index. Valid frequency indeces include values from 1 to 400 only!", new Exception());
             }
