@@ -167,10 +167,11 @@ namespace E7770CalFileLibrary.Tests
             settings.UcHwSettings.UCPath.val = ConnectionOption.x1x2UCConnectWithAmp;
             settings.DcHwSettings.VATT4DC_dB.val = 23;
             settings.DcHwSettings.DCAttenPathResponse_FrontPanel.val = -20;
+            settings.LOPower.val = 13;
 
-            settings.UcHwSettings.clear();
-            settings.DcHwSettings.clear();
+            settings.clear();
 
+            Assert.False(settings.LOPower.isSet);
             foreach (HwSettings part in new HwSettings[] { settings.UcHwSettings, settings.DcHwSettings })
             {
                 Assert.All(part.GetType().GetFields(), field => Assert.False((bool)field.FieldType.GetProperty("isSet").GetValue(field.GetValue(part))));

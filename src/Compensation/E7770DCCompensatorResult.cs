@@ -58,10 +58,11 @@ namespace E7770CalFileLibrary.Compensation
                 config.CalFiles.PowerInfo.CableAlignDetectorReferenceGet(Channel, false, IFActualFreqIndex, out cableAlignRef, out cableAlignGain, out internalMsg);
                 m_InternalLog.EnqueueMessage(internalMsg);
             }
-            catch (System.ArgumentOutOfRangeException)
+            catch (System.ArgumentOutOfRangeException exception)
             {
                 cableAlignGain = 0.0;
                 cableAlignRef = 0.0;
+                m_InternalLog.EnqueueMessage(new GeneralInternalMessage(exception.GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().Name, null, 0, 0, 0, 0, exception.ToString()));
             }
 
             Console.WriteLine("Cable Align Target: " + cableAlignRef);

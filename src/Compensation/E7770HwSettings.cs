@@ -244,7 +244,7 @@ namespace E7770CalFileLibrary.Compensation
     /// <summary>
     /// Template class for all hardware settings to be modified for the E7770.
     /// </summary>
-    public class E7770HwSettings
+    public class E7770HwSettings : HwSettings
     {
         /// <summary>
         /// P1dBBackOff setting for LOAtt1

@@ -64,16 +64,18 @@ namespace E7770CalFileLibrary.Compensation
             Console.WriteLine("IFActualFreqIndex " + IFActualFreqIndex);
 
             // An out-of-range channel or frequency index makes the cable alignment target and gain
-            // fall back to 0.0, so the constructor continues instead of failing.
+            // fall back to 0.0, so the constructor continues instead of failing; the error goes to
+            // the internal log.
             try
             {
                 config.CalFiles.PowerInfo.CableAlignDetectorReferenceGet(Channel, false, IFActualFreqIndex, out cableAlignRef, out cableAlignGain, out internalMsg);
                 m_InternalLog.EnqueueMessage(internalMsg);
             }
-            catch(System.ArgumentOutOfRangeException)
+            catch(System.ArgumentOutOfRangeException exception)
             {
                 cableAlignGain = 0.0;
                 cableAlignRef = 0.0;
+                m_InternalLog.EnqueueMessage(new GeneralInternalMessage(exception.GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().Name, null, 0, 0, 0, 0, exception.ToString()));
             }
 
             Console.WriteLine("Cable Align Target: " + cableAlignRef);
