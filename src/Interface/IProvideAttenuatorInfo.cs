@@ -2,7 +2,6 @@ using Keysight.UXM.Platform.CIU;
 using E7770CalFileLibrary.ErrorQueue;
 using System;
 using System.Collections.Generic;
-using Keysight.UXM.Platform.CIU;
 
 namespace E7770CalFileLibrary.Interface
 {
