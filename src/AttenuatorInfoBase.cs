@@ -493,10 +493,10 @@ namespace E7770CalFileLibrary
             filename.Append("_CUSTIF_UC_AMP_PATH_RESPONSE");
 
 
-            // Connector value 4 selects the "_TX" table, and every other connector selects
+            // P1 selects the "_TX" table, and every other connector selects
             // "_TXRX". The same test decides the table for reads in AmpPathUCResponseGetSweep and
             // AmpPathUCResponseGet.
-            if ((int)outputConnector == 4)
+            if (outputConnector == Connector.P1)
             {
                 filename.Append("_TX");
             }
@@ -535,7 +535,7 @@ namespace E7770CalFileLibrary
             filename.Append(channel.ToString());
             filename.Append("_CUSTIF_UC_AMP_PATH_RESPONSE");
 
-            if ((int)outputConnector == 4)
+            if (outputConnector == Connector.P1)
             {
                 filename.Append("_TX");
             }
@@ -570,7 +570,7 @@ namespace E7770CalFileLibrary
             filename.Append("_CUSTIF_UC_ATTEN_PATH_RESPONSE");
 
 
-            if ((int)outputConnector == 4)
+            if (outputConnector == Connector.P1)
             {
                 filename.Append("_TX");
             }
@@ -605,7 +605,7 @@ namespace E7770CalFileLibrary
             filename.Append(channel.ToString());
             filename.Append("_CUSTIF_UC_ATTEN_PATH_RESPONSE");
 
-            if ((int)outputConnector == 4)
+            if (outputConnector == Connector.P1)
             {
                 filename.Append("_TX");
             }
@@ -637,10 +637,10 @@ namespace E7770CalFileLibrary
             filename.Append(channel.ToString());
             filename.Append("_CUSTIF_UC_AMP_PATH_RESPONSE");
 
-            // Connector value 4 reads through the helper, which appends "_TXRX" and adds the amp
+            // P1 reads through the helper, which appends "_TXRX" and adds the amp
             // path offset, falling back to "_TX" if that table cannot be read. Other connectors
             // read "_TXRX" directly with no offset.
-            if ((int)outputConnector == 4)
+            if (outputConnector == Connector.P1)
             {
                 // In here, we are fetching a column only, but we need to skip the first data start (channel column) se we pass 1 to ColumnsOrRowsToSkip var
                 return FetchOffsetResponseSweep(filename, AmpPathUCOffsetGet, channel, GetColumn, VATT2UCStep, out errorMessage, 1);
@@ -678,7 +678,7 @@ namespace E7770CalFileLibrary
             filename.Append(channel.ToString());
             filename.Append("_CUSTIF_UC_AMP_PATH_RESPONSE");
 
-            if ((int)outputConnector == 4)
+            if (outputConnector == Connector.P1)
             {
                 // The helper tries "_TXRX" with the offset first and falls back to "_TX" without
                 // it.
@@ -1224,9 +1224,9 @@ namespace E7770CalFileLibrary
             filename.Append(channel.ToString());
             filename.Append("_CUSTIF_DC_ATTEN_RESPONSE");
 
-            // Connector value 3 selects the front path, which adds the DC antenna offset. Rows are
+            // RFInput selects the front path, which adds the DC antenna offset. Rows are
             // read whole, so no leading entries are skipped.
-            if ((int)inputConnector == 3)
+            if (inputConnector == Connector.RFInput)
             {
                 // In here, we are fetching a row only, no leading data is skipped
                 return FetchOffsetResponseSweep(filename, AttenPathDCOffsetGet, channel, GetRow, frequencyIndex, out errorMessage, 0);
@@ -1283,7 +1283,7 @@ namespace E7770CalFileLibrary
 
             // The front path skips 3 leading entries when adding the offset, which keeps the three
             // VATT setting cells at the top of each column unchanged.
-            if ((int)inputConnector == 3)
+            if (inputConnector == Connector.RFInput)
             {
                 // In here, we are fetching a column only, but we need to skip the first data start (channel column) se we pass 3 to ColumnsOrRowsToSkip var
                 return FetchOffsetResponseSweep(filename, AttenPathDCOffsetGet, channel, GetColumn, columnNumber, out errorMessage, 3);
@@ -1357,7 +1357,7 @@ namespace E7770CalFileLibrary
             // 0 + 0 both address column 18.
             int step = VATT1DCStep + VATT2DCStep + VATT3DCStep;
 
-            if ((int)inputConnector == 3)
+            if (inputConnector == Connector.RFInput)
             {
                 // The frequency index is shifted by 2 to get past the leading rows of the DC
                 // attenuation table. With the allowed range 1..400, index 1 lands on position 3,
@@ -1417,7 +1417,7 @@ namespace E7770CalFileLibrary
 
          
 
-            if ((int)inputConnector == 3)
+            if (inputConnector == Connector.RFInput)
             {
                 // Here the column is given directly instead of being built from three step values.
                 // The row is still shifted by 2, as in the step-based overload.
