@@ -21,7 +21,7 @@ namespace E7770CalFileLibrary
         public abstract double AttenPathUCResponseGet(int channel, Connector outputConnector, int frequencyFlatnessIndex, int VATT2UCStep, bool isVATT3UCAtMaxAtten, out IInternalMessage errorMessage);
 
 
-        public abstract List<double> AttenPathUCResponseGetSweep(int channel, Connector outputConnector, int VATTUCStep, bool isVATT3UCAtMaxAtten, out IInternalMessage errorMessage);
+        public abstract List<double> AttenPathUCResponseGetSweep(int channel, Connector outputConnector, int VATT2UCStep, bool isVATT3UCAtMaxAtten, out IInternalMessage errorMessage);
 
 
 

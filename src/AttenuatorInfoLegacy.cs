@@ -132,9 +132,9 @@ namespace E7770CalFileLibrary
 
             // Builds a name such as "CH3_CUSTIF_UC_ATTEN_PATH_RESPONSE"; the suffix is chosen per
             // connector below.
-            StringBuilder workStr = new StringBuilder("CH");
-            workStr.Append(channel.ToString());
-            workStr.Append("_CUSTIF_UC_ATTEN_PATH_RESPONSE");
+            StringBuilder filename = new StringBuilder("CH");
+            filename.Append(channel.ToString());
+            filename.Append("_CUSTIF_UC_ATTEN_PATH_RESPONSE");
             // P1 goes through the offset helper, which appends its own suffix and applies the
             // channel offset from AttenPathUCOffsetGet; other connectors read the TXRX table
             // directly.
@@ -148,11 +148,11 @@ namespace E7770CalFileLibrary
                     VATT2UCStep += 30;
                 }
 
-                return FetchOffsetResponseSweep(workStr, AttenPathUCOffsetGet, channel, GetColumn, VATT2UCStep, out errorMessage, 1);
+                return FetchOffsetResponseSweep(filename, AttenPathUCOffsetGet, channel, GetColumn, VATT2UCStep, out errorMessage, 1);
             }
 
             // Any connector other than P1 reads the TXRX table.
-            workStr.Append("_TXRX");
+            filename.Append("_TXRX");
 
             // Same offset of 30 as the P1 branch, so column 60 is the highest reachable in this
             // 61-column table.
@@ -162,7 +162,7 @@ namespace E7770CalFileLibrary
             }
 
             // Returns the whole column of 401 rows for the chosen step.
-            return this.GetColumn(GetCalFile(workStr.ToString()), VATT2UCStep, out errorMessage);
+            return this.GetColumn(GetCalFile(filename.ToString()), VATT2UCStep, out errorMessage);
         }
 
         /// <summary>
@@ -195,9 +195,9 @@ namespace E7770CalFileLibrary
                 throw new ArgumentOutOfRangeException("Invalid frequency index. Valid frequency indeces include values from 1 to 400 only!", new Exception());
             }
 
-            StringBuilder workStr = new StringBuilder("CH");
-            workStr.Append(channel.ToString());
-            workStr.Append("_CUSTIF_UC_ATTEN_PATH_RESPONSE");
+            StringBuilder filename = new StringBuilder("CH");
+            filename.Append(channel.ToString());
+            filename.Append("_CUSTIF_UC_ATTEN_PATH_RESPONSE");
             // P1 goes through the offset helper with the step and frequency index; other
             // connectors read one cell from the TXRX table.
             if (outputConnector == Connector.P1)
@@ -208,12 +208,12 @@ namespace E7770CalFileLibrary
                     VATT2UCStep += 30;
                 }
 
-                return FetchOffsetResponsePoint(workStr, AttenPathUCOffsetGet, channel, VATT2UCStep,
+                return FetchOffsetResponsePoint(filename, AttenPathUCOffsetGet, channel, VATT2UCStep,
                     frequencyFlatnessIndex, out errorMessage);
             }
 
             // Non-P1 connectors read the TXRX table.
-            workStr.Append("_TXRX");
+            filename.Append("_TXRX");
 
             // Uses the same VATT3UC offset as the P1 branch above.
             if (isVATT3UCAtMaxAtten)
@@ -222,7 +222,7 @@ namespace E7770CalFileLibrary
             }
 
             // Reads one cell at column VATT2UCStep and row frequencyFlatnessIndex.
-            return GetValue(GetCalFile(workStr.ToString()), VATT2UCStep, frequencyFlatnessIndex, out errorMessage);
+            return GetValue(GetCalFile(filename.ToString()), VATT2UCStep, frequencyFlatnessIndex, out errorMessage);
         }
         #endregion
     }

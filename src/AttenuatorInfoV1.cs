@@ -110,11 +110,11 @@ namespace E7770CalFileLibrary
         /// </summary>
         /// <param name="channel">Channel Number.</param>
         /// <param name="outputConnector">Output Connector.</param>
-        /// <param name="VATTUCStep">Variable Attenuator 2 (VATT2UC) Setting.</param>
+        /// <param name="VATT2UCStep">Variable Attenuator 2 (VATT2UC) Setting.</param>
         /// <param name="isVATT3UCAtMaxAtten">Determines whether to use VATT2UC or VATT3UC.</param>
         /// <returns>Trace.</returns>
         public override List<double> AttenPathUCResponseGetSweep(int channel, Connector outputConnector,
-            int VATTUCStep, bool isVATT3UCAtMaxAtten, out IInternalMessage errorMessage)
+            int VATT2UCStep, bool isVATT3UCAtMaxAtten, out IInternalMessage errorMessage)
         {
             // Channels outside 1 to 9 have no tables in this layout.
             if (!channel.InRange(1, 9))
@@ -123,14 +123,14 @@ namespace E7770CalFileLibrary
             }
 
             // The step is range-checked before the VATT3UC offset is added.
-            if (!VATTUCStep.InRange(0, 30))
+            if (!VATT2UCStep.InRange(0, 30))
             {
                 throw new ArgumentOutOfRangeException("Invalid VATT2UC attenuation step setting. Valid attenuation steps from 0 to 30 only!", new Exception());
             }
 
-            StringBuilder workStr = new StringBuilder("CH");
-            workStr.Append(channel.ToString());
-            workStr.Append("_CUSTIF_UC_ATTEN_PATH_RESPONSE");
+            StringBuilder filename = new StringBuilder("CH");
+            filename.Append(channel.ToString());
+            filename.Append("_CUSTIF_UC_ATTEN_PATH_RESPONSE");
             // P1 uses the offset helper; other connectors read the TXRX table directly.
             if (outputConnector == Connector.P1)
             {
@@ -138,23 +138,23 @@ namespace E7770CalFileLibrary
                 // step 0 maps to column 31 and step 30 to column 61, the last of 62.
                 if (isVATT3UCAtMaxAtten)
                 {
-                    VATTUCStep += 31;
+                    VATT2UCStep += 31;
                 }
 
-                return FetchOffsetResponseSweep(workStr, AttenPathUCOffsetGet, channel, GetColumn, VATTUCStep, out errorMessage, 1);
+                return FetchOffsetResponseSweep(filename, AttenPathUCOffsetGet, channel, GetColumn, VATT2UCStep, out errorMessage, 1);
             }
 
             // Non-P1 connectors read the TXRX table.
-            workStr.Append("_TXRX");
+            filename.Append("_TXRX");
 
             // Must match the P1 offset of 31 so both connectors address the same column layout.
             if (isVATT3UCAtMaxAtten)
             {
-                VATTUCStep += 31;
+                VATT2UCStep += 31;
             }
 
             // Returns the full 401-row column for the chosen step.
-            return this.GetColumn(GetCalFile(workStr.ToString()), VATTUCStep, out errorMessage);
+            return this.GetColumn(GetCalFile(filename.ToString()), VATT2UCStep, out errorMessage);
         }
 
         /// <summary>
@@ -187,9 +187,9 @@ namespace E7770CalFileLibrary
                 throw new ArgumentOutOfRangeException("Invalid frequency index. Valid frequency indeces include values from 1 to 400 only!", new Exception());
             }
 
-            StringBuilder workStr = new StringBuilder("CH");
-            workStr.Append(channel.ToString());
-            workStr.Append("_CUSTIF_UC_ATTEN_PATH_RESPONSE");
+            StringBuilder filename = new StringBuilder("CH");
+            filename.Append(channel.ToString());
+            filename.Append("_CUSTIF_UC_ATTEN_PATH_RESPONSE");
             if (outputConnector == Connector.P1)
             {
                 // An offset of 31 matches the 62-column layout: step 30 maps to 30 + 31 = 61.
@@ -198,12 +198,12 @@ namespace E7770CalFileLibrary
                     VATT2UCStep += 31;
                 }
 
-                return FetchOffsetResponsePoint(workStr, AttenPathUCOffsetGet, channel, VATT2UCStep,
+                return FetchOffsetResponsePoint(filename, AttenPathUCOffsetGet, channel, VATT2UCStep,
                     frequencyFlatnessIndex, out errorMessage);
             }
 
             // Non-P1 connectors read the TXRX table.
-            workStr.Append("_TXRX");
+            filename.Append("_TXRX");
 
             // Keep this offset equal to the P1 branch and to the sweep method.
             if (isVATT3UCAtMaxAtten)
@@ -212,7 +212,7 @@ namespace E7770CalFileLibrary
             }
 
             // Reads the single cell at the offset column and the requested row.
-            return GetValue(GetCalFile(workStr.ToString()), VATT2UCStep, frequencyFlatnessIndex, out errorMessage);
+            return GetValue(GetCalFile(filename.ToString()), VATT2UCStep, frequencyFlatnessIndex, out errorMessage);
         }
         #endregion
     }
