@@ -114,10 +114,10 @@ namespace E7770CalFileLibrary
                     {
                         // Read all the bytes of out local file
                         // and save it on the calfile object.
-                        byte[] iFile = File.ReadAllBytes(LocalStoragePath + Path.DirectorySeparatorChar + fileName);
+                        byte[] bytes = File.ReadAllBytes(LocalStoragePath + Path.DirectorySeparatorChar + fileName);
 
                         // Set the full cal file bytes back to flash
-                        SetFullCalFile(GetCalFile(fileName), iFile);
+                        SetFullCalFile(GetCalFile(fileName), bytes);
                     }
                 }
             }
@@ -146,9 +146,9 @@ namespace E7770CalFileLibrary
                         // Write the full cal file to local directory
                         GetFullCalFile(calFile.Name, fullPath);
                     }
-                    catch (CIUException exp)
+                    catch (CIUException exception)
                     {
-                        Console.WriteLine("CIU Exception caught in AttenuatorInfo.ReadAllFilesFromFlash: {0}", exp.ToString());
+                        Console.WriteLine("CIU Exception caught in AttenuatorInfo.ReadAllFilesFromFlash: {0}", exception.ToString());
                     }
                 }
 
@@ -1581,8 +1581,8 @@ namespace E7770CalFileLibrary
                 // The error is reported through errorMessage instead of being thrown. The caller
                 // gets a single 0.0 entry back, so a one-element list here can mean a missing
                 // delegate rather than real data.
-                ArgumentNullException exp = new ArgumentNullException(null, "One of the delegates getOffset or getColumnOrRow is null");
-                errorMessage = new GeneralInternalMessage(exp.GetType().FullName, MethodBase.GetCurrentMethod().Name, null, 0, 0, 0, 0, exp.ToString());
+                ArgumentNullException exception = new ArgumentNullException(null, "One of the delegates getOffset or getColumnOrRow is null");
+                errorMessage = new GeneralInternalMessage(exception.GetType().FullName, MethodBase.GetCurrentMethod().Name, null, 0, 0, 0, 0, exception.ToString());
 
                 return new List<double> { 0.0 };
             }
@@ -1660,10 +1660,10 @@ namespace E7770CalFileLibrary
             // directly.
             if (getOffset == null)
             {
-                ArgumentNullException exp = new ArgumentNullException(null, "Delegate getOffset is null");
+                ArgumentNullException exception = new ArgumentNullException(null, "Delegate getOffset is null");
                 // The error goes out through errorMessage and the method returns 0.0, which cannot
                 // be told apart from a real stored 0.0 without checking errorMessage.
-                errorMessage = new GeneralInternalMessage(exp.GetType().FullName, MethodBase.GetCurrentMethod().Name, null, 0, 0, 0, 0, exp.ToString());
+                errorMessage = new GeneralInternalMessage(exception.GetType().FullName, MethodBase.GetCurrentMethod().Name, null, 0, 0, 0, 0, exception.ToString());
 
                 return 0.0;
             }

@@ -91,21 +91,21 @@ namespace E7770CalFileLibrary
         {
             if (FormatVersion == CalFileFormatVersion.Unknown)
             {
-                IInternalMessage temp = null;
+                IInternalMessage errorMessage = null;
 
-                CalFileFormatVersion tempFormatVersion;
-                double tempFormatVersionDouble = 0;
-                // The flash timestamp serves as the reference. A file whose format version double
+                CalFileFormatVersion formatVersion;
+                double formatTimestamp = 0;
+                // The flash timestamp serves as the reference. A format record whose timestamp
                 // decodes to the same yyyyMMdd date is taken as the newer format, for example
                 // 20200115 read from both places.
-                DateTime flashTimeStamp = GetCalTimestamp(out temp);
+                DateTime flashTimeStamp = GetCalTimestamp(out errorMessage);
 
-                MiscInfo.GetCalFileFormatVersion(out tempFormatVersion, out tempFormatVersionDouble, out temp);
+                MiscInfo.GetCalFileFormatVersion(out formatVersion, out formatTimestamp, out errorMessage);
                 // When either parse fails, both sides become 9999-01-01 and compare equal. In that
                 // case the reported format version is accepted, not Legacy.
-                if (ConvertToTimeStamp(tempFormatVersionDouble) == flashTimeStamp)
+                if (ConvertToTimeStamp(formatTimestamp) == flashTimeStamp)
                 {
-                    FormatVersion = tempFormatVersion;
+                    FormatVersion = formatVersion;
                     return;
                 }
 

@@ -170,13 +170,13 @@ namespace E7770CalFileLibrary
             return Convert.ToInt32(GetValue(GetCalFile("CUSTIF_UC_TEMP_COMP"), 0, 0, out errorMessage));
         }
 
-        public void GetCalFileFormatVersion(out CalFileFormatVersion cfv, out double CalFileTimestamp, out IInternalMessage errorMessage)
+        public void GetCalFileFormatVersion(out CalFileFormatVersion calFileVersion, out double CalFileTimestamp, out IInternalMessage errorMessage)
         {
 
             // These defaults are what a caller sees when the file is missing, unreadable or has an
             // unknown revision. Missing or unreadable leaves errorMessage null; a bad marker or
             // unknown revision sets it.
-            cfv              = CalFileFormatVersion.Unknown;
+            calFileVersion   = CalFileFormatVersion.Unknown;
             CalFileTimestamp = 0.0;
             errorMessage     = null;
 
@@ -188,7 +188,7 @@ namespace E7770CalFileLibrary
                 {
                     if(byteArray[2] == Convert.ToByte(CalFileFormatVersion.V1))
                     {
-                        cfv = CalFileFormatVersion.V1;
+                        calFileVersion = CalFileFormatVersion.V1;
                         CalFileTimestamp = BitConverter.ToDouble(byteArray, 8);
                     }
                     else
